@@ -14,8 +14,8 @@ namespace FuncE {
 		{
 			libPath = System.Reflection.Assembly.GetEntryAssembly().Location;
 			// The lib folder is expected next to the executable, with paths separated by
-			// backslashes.
-			libPath = libPath.Substring(0, libPath.LastIndexOf("\\")) + "\\lib\\";
+			// the platform's separator.
+			libPath = Path.Combine(Path.GetDirectoryName(libPath), "lib") + Path.DirectorySeparatorChar;
 
 			Interpreter interpreter = new Interpreter();
 			Console.WriteLine("FuncE Interpreter " + version);
