@@ -35,6 +35,7 @@ namespace FuncE {
 			{
 				Console.Write(">>> ");
 				Interpreter.globalScope.vars["main"] = Console.ReadLine();
+				if (Interpreter.globalScope.vars["main"] == null) break;
 				Console.WriteLine(interpreter.exec("main"));
 			}
 		}
