@@ -73,14 +73,14 @@ namespace FuncE {
 			Scope defScope = globalScope;
 
 			// Lookup through the scope chain, found necessary arguments or variables to execute the function
-			for (Scope s = scope; s.parent != null; s = s.parent)
+			for (Scope s = scope; s.parent != null && ret == null; s = s.parent)
 			{
 				if (s.calling.args.ContainsKey(func))
 				{
 					ret = s.calling.args[func];
 					defScope = s.calling;
 				}
-				if (s.parent.vars.ContainsKey(func))
+				else if (s.parent.vars.ContainsKey(func))
 				{
 					ret = s.parent.vars[func];
 				}
@@ -161,7 +161,7 @@ namespace FuncE {
 		// A function which retrieves the value of a variable in the given scope and its parent scopes
 		public string GetVar(string var, Scope scope) 
 		{
-			// Unlike the lookup in exec, this returns the nearest match. An unknown name yields ""
+			// Like the lookup in exec, this returns the nearest match. An unknown name yields ""
 			// rather than an error.
 			for (Scope s = scope; s.parent != null; s = s.parent)
 			{
