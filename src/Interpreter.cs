@@ -36,7 +36,16 @@ namespace FuncE {
 				Console.Write(">>> ");
 				Interpreter.globalScope.vars["main"] = Console.ReadLine();
 				if (Interpreter.globalScope.vars["main"] == null) break;
-				Console.WriteLine(interpreter.exec("main"));
+				// A line that fails, such as math on text that isn't a number, is reported and the
+				// loop goes on.
+				try
+				{
+					Console.WriteLine(interpreter.exec("main"));
+				}
+				catch (Exception e)
+				{
+					Console.WriteLine(e.Message);
+				}
 			}
 		}
 	}

@@ -52,14 +52,14 @@ namespace FuncE.Tests
 				RedirectStandardOutput = true
 			};
 			using Process program = Process.Start(start);
-			program.StandardInput.Write("include(twice)\ndouble(21)\ninclude(pick)\nget(from)\ninclude(nosuch)\n");
+			program.StandardInput.Write("math(a,+,1)\ninclude(twice)\ndouble(21)\ninclude(pick)\nget(from)\ninclude(nosuch)\n");
 			program.StandardInput.Close();
 			// A bounded read, so that a loop which never ends fails the test instead of filling memory.
 			char[] buffer = new char[4096];
 			string output = new string(buffer, 0, program.StandardOutput.ReadBlock(buffer, 0, buffer.Length));
 			if (!program.WaitForExit(30000)) program.Kill();
 
-			Assert.Equal("FuncE Interpreter v0.2\nhello.fe\n49\ndone!\n>>> \n>>> 42\n>>> \n>>> work\n>>> \n>>> ", output.Replace("\r\n", "\n"));
+			Assert.Equal("FuncE Interpreter v0.2\nhello.fe\n49\ndone!\n>>> The input string 'a' was not in a correct format.\n>>> \n>>> 42\n>>> \n>>> work\n>>> \n>>> ", output.Replace("\r\n", "\n"));
 			Assert.Equal(0, program.ExitCode);
 		}
 
