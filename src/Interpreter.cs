@@ -4,8 +4,6 @@ using System.Linq;
 using System.IO;
 
 namespace FuncE {
-	class Placeholder {
-	}
 	class Program 
 	{
 		static string version = "v0.2";
