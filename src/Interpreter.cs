@@ -130,13 +130,13 @@ namespace FuncE {
 					scope.args[inputArgs[i]] = args[i];
 				}
 
-				string func2 = ret.Substring(0, funcStart);
+				string bodyFunc = ret.Substring(0, funcStart);
 				// This assumes the body ends with ')' and drops that last character. For example
-				// "print(x)" gives func2 "print" and the argument text "x".
+				// "print(x)" gives bodyFunc "print" and the argument text "x".
 				string[] currArgs = parseArgs(ret.Substring(funcStart + 1, ret.Length - funcStart - 2));
 
 				// Executes the function
-				return exec(func2, currArgs, scope, defScope);
+				return exec(bodyFunc, currArgs, scope, defScope);
 			}
 		}
 
