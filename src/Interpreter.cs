@@ -283,7 +283,7 @@ namespace FuncE {
 			// Pre-defining variables amkes things looked neater
 			double v1, v2;
 			// Setup scope arguments named by their position: "0", "1", ...
-			for (int i = 0; i < args.Length; i++) currScope.args[(i).ToString()] = args[i];
+			for (int i = 0; i < args.Length; i++) currScope.args[i.ToString()] = args[i];
 		
 			switch(func)
 			{
@@ -356,7 +356,7 @@ namespace FuncE {
 						case "/":
 							return (v1 / v2).ToString();
 						case "^":
-							return (Math.Pow(v1, v2)).ToString();
+							return Math.Pow(v1, v2).ToString();
 						case "%":
 							return (v1 % v2).ToString();
 					}
